@@ -26,7 +26,7 @@ namespace Domain.factory
             // tpAmb Item1 is the production environment. Any other value is rejected before the
             // registration and operation lookups run, so a test note never reaches the matching
             // below.
-            if (nfe.ide.tpAmb != nfe200.TNFeInfNFeIdeTpAmb.Item1) { throw new Exception("Nota fiscal emitida em ambiente de homologação não pode ser importada!"); }
+            if (nfe.ide.tpAmb != nfe200.TAmb.Item1) { throw new Exception("Nota fiscal emitida em ambiente de homologação não pode ser importada!"); }
 
             // The stored registration number is stripped of non-digits, but emit.IE is compared as
             // it stands, so the XML value must already be digits only. The series must also match.
@@ -221,7 +221,7 @@ namespace Domain.factory
         public NotaFiscalDeSaidaDTO Cria(EntradaNFe_310 nfe, Constants.VO.TipoDeNotaFiscalDeSaidaVO tipo, IEnumerable<InscricaoEstadualDTO> inscricoesEstaduais, IEnumerable<NaturezaDeOperacaoDTO> naturezasDeOperacoes)
         {
             // Only production notes pass. This check comes before any lookup.
-            if (nfe.ide.tpAmb != nfe310.TNFeInfNFeIdeTpAmb.Item1) { throw new Exception("Nota fiscal emitida em ambiente de homologação não pode ser importada!"); }
+            if (nfe.ide.tpAmb != nfe310.TAmb.Item1) { throw new Exception("Nota fiscal emitida em ambiente de homologação não pode ser importada!"); }
 
             // Same registration rule as the 2.00 overload: digits-only match on the number plus an
             // equal series, with the first match winning.
