@@ -204,11 +204,8 @@ namespace Domain.factory
                 itemParaGravar.CalculaValorAcrescimosEDescontos();
                 itemParaGravar.CalculaValorLiquido();
 
-                // Each item is inserted before the current last one rather than appended, so for
-                // det A, B, C the list ends as B, C, A. The first det always ends up last, and the
-                // rest keep their relative order ahead of it.
-                int index = notaFiscalDeSaida.Itens.Count == 0 ? 0 : notaFiscalDeSaida.Itens.Count - 1;
-                notaFiscalDeSaida.Itens.Insert(index, itemParaGravar);
+                // Items are appended, so they keep the order of the note's det.
+                notaFiscalDeSaida.Itens.Add(itemParaGravar);
             }
 
             return notaFiscalDeSaida;
@@ -379,9 +376,7 @@ namespace Domain.factory
                 itemParaGravar.CalculaValorAcrescimosEDescontos();
                 itemParaGravar.CalculaValorLiquido();
 
-                // Same insertion rule as the 2.00 overload: det A, B, C end up as B, C, A.
-                int index = notaFiscalDeSaida.Itens.Count == 0 ? 0 : notaFiscalDeSaida.Itens.Count - 1;
-                notaFiscalDeSaida.Itens.Insert(index, itemParaGravar);
+                notaFiscalDeSaida.Itens.Add(itemParaGravar);
             }
 
             return notaFiscalDeSaida;
@@ -542,11 +537,9 @@ namespace Domain.factory
                     itemParaGravar.ValorCofinsSt = COFINS_ST.vCOFINS.ConvertToDecimal();
                 }
 
-                // Same insertion rule as the other overloads (A, B, C end up as B, C, A). Here the
-                // item goes into the list before its totals are computed below, the reverse of the
-                // 2.00 and 3.10 overloads.
-                int index = notaFiscalDeSaida.Itens.Count == 0 ? 0 : notaFiscalDeSaida.Itens.Count - 1;
-                notaFiscalDeSaida.Itens.Insert(index, itemParaGravar);
+                // Here the item goes into the list before its totals are computed below, the
+                // reverse of the 2.00 and 3.10 overloads.
+                notaFiscalDeSaida.Itens.Add(itemParaGravar);
 
                 itemParaGravar.CalculaValorAcrescimosEDescontos();
                 itemParaGravar.CalculaValorLiquido();
