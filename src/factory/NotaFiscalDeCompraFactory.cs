@@ -634,6 +634,7 @@ namespace Domain.factory
                             nfeItem.CstIcmsOrigem = CstIcmsVO.SubstituicaoTributaria10.Codigo;
                             nfeItem.AliquotaIcmsSt = icms10.pICMSST.ConvertToDecimal();
                             nfeItem.ValorBcIcmsSt = icms10.vBCST.ConvertToDecimal();
+                            nfeItem.ValorIcms = icms10.vICMS.ConvertToDecimal();
                             nfeItem.ValorIcmsSt = icms10.vICMSST.ConvertToDecimal();
                         }
 
@@ -1036,6 +1037,7 @@ namespace Domain.factory
                             nfeItem.CstIcmsOrigem = CstIcmsVO.SubstituicaoTributaria10.Codigo;
                             nfeItem.ValorBcIcmsSt = icms10.vBCST.ConvertToDecimal();
                             nfeItem.AliquotaIcmsSt = icms10.pICMSST.ConvertToDecimal();
+                            nfeItem.ValorIcms = icms10.vICMS.ConvertToDecimal();
                             nfeItem.ValorIcmsSt = icms10.vICMSST.ConvertToDecimal();
                         }
 
