@@ -1,5 +1,6 @@
 namespace Constants.Entidades
 {
+#pragma warning disable CS8981 // the name the business objects read
     /// <summary>
     /// Property names that the livestock business objects report in PropertyChanged.
     /// </summary>
