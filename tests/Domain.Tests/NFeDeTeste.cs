@@ -57,7 +57,7 @@ namespace Domain.Tests
 
         private static object Ipi(string versao, object grupo)
         {
-            return Novo(versao, versao == "200" ? "TNFeInfNFeDetImpostoIPI" : "TIpi", ("Item", grupo));
+            return Novo(versao, ClasseIpi(versao, ""), ("Item", grupo));
         }
 
         private static string ClasseIpi(string versao, string grupo)
