@@ -631,6 +631,8 @@ namespace Domain.factory
                         if (icms.Item.GetType() == typeof(nfe310.TNFeInfNFeDetImpostoICMSICMS10))
                         {
                             var icms10 = icms.Item as nfe310.TNFeInfNFeDetImpostoICMSICMS10;
+                            // CST 10 carries the own ICMS value beside the substitution group, and
+                            // both are read, as in the 2.00 overload.
                             nfeItem.CstIcmsOrigem = CstIcmsVO.SubstituicaoTributaria10.Codigo;
                             nfeItem.AliquotaIcmsSt = icms10.pICMSST.ConvertToDecimal();
                             nfeItem.ValorBcIcmsSt = icms10.vBCST.ConvertToDecimal();
@@ -1034,6 +1036,8 @@ namespace Domain.factory
                         if (icms.Item.GetType() == typeof(nfe400.TNFeInfNFeDetImpostoICMSICMS10))
                         {
                             var icms10 = icms.Item as nfe400.TNFeInfNFeDetImpostoICMSICMS10;
+                            // CST 10 carries the own ICMS value beside the substitution group, and
+                            // both are read, as in the 2.00 overload.
                             nfeItem.CstIcmsOrigem = CstIcmsVO.SubstituicaoTributaria10.Codigo;
                             nfeItem.ValorBcIcmsSt = icms10.vBCST.ConvertToDecimal();
                             nfeItem.AliquotaIcmsSt = icms10.pICMSST.ConvertToDecimal();
