@@ -25,7 +25,7 @@ namespace Domain.Servicos
                 if (idEmpresa != value)
                 {
                     idEmpresa = value;
-                    this.S(TabelaDB.IdEmpresa);
+                    this.NotifyPropertyChanged(TabelaDB.IdEmpresa);
                 }
             }
         }
@@ -39,7 +39,7 @@ namespace Domain.Servicos
                 if (!string.Equals(tipoDeNota, value))
                 {
                     tipoDeNota = value;
-                    this.S(TabelaDB.TipoDeNota);
+                    this.NotifyPropertyChanged(TabelaDB.TipoDeNota);
                 }
             }
         }
@@ -51,7 +51,7 @@ namespace Domain.Servicos
                 if (!string.Equals(serie, value))
                 {
                     serie = value;
-                    this.S(TabelaDB.Serie);
+                    this.NotifyPropertyChanged(TabelaDB.Serie);
                 }
             }
         }
@@ -65,7 +65,7 @@ namespace Domain.Servicos
                 if (numeroDaUltimaNota != value)
                 {
                     numeroDaUltimaNota = value;
-                    this.S(TabelaDB.NumeroDaUltimaNota);
+                    this.NotifyPropertyChanged(TabelaDB.NumeroDaUltimaNota);
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace Domain.Servicos
                 if (numeroDoUltimoRPS != value)
                 {
                     numeroDoUltimoRPS = value;
-                    this.S(TabelaDB.NumeroDoUltimoRPS);
+                    this.NotifyPropertyChanged(TabelaDB.NumeroDoUltimoRPS);
                 }
             }
         }
@@ -89,10 +89,10 @@ namespace Domain.Servicos
             {
                 if (numeroDoUltimoLoteDeRPS != value)
                 {
-                    // The field is stored before S runs, so change tracking already sees the new
-                    // batch number.
+                    // The field is stored before NotifyPropertyChanged runs, so change tracking
+                    // already sees the new batch number.
                     numeroDoUltimoLoteDeRPS = value;
-                    this.S(TabelaDB.NumeroDoUltimoLoteDeRPS);
+                    this.NotifyPropertyChanged(TabelaDB.NumeroDoUltimoLoteDeRPS);
                 }
             }
         }

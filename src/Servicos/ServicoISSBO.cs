@@ -21,7 +21,7 @@ namespace Domain.Servicos
                 if (!string.Equals(codigo, value))
                 {
                     codigo = value;
-                    this.S(TabelaDB.Codigo);
+                    this.NotifyPropertyChanged(TabelaDB.Codigo);
                 }
             }
         }
@@ -33,7 +33,7 @@ namespace Domain.Servicos
                 if (!string.Equals(descricao, value))
                 {
                     descricao = value;
-                    this.S(TabelaDB.Descricao);
+                    this.NotifyPropertyChanged(TabelaDB.Descricao);
                 }
             }
         }

@@ -43,11 +43,6 @@ namespace Domain.bo
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected void S(string propertyName)
-        {
-            NotifyPropertyChanged(propertyName);
-        }
-
         protected void onPropertyChanged(string propertyName)
         {
             NotifyPropertyChanged(propertyName);
