@@ -1,10 +1,9 @@
 namespace Constants.Entidades
 {
-#pragma warning disable CS8981 // the name the business objects read
     /// <summary>
     /// Property names that the livestock business objects report in PropertyChanged.
     /// </summary>
-    public static class ht
+    public static class Cobertura
     {
         public const string IdAnimal = "IdAnimal";
         public const string DataDaCobertura = "DataDaCobertura";
