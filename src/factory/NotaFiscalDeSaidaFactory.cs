@@ -612,7 +612,7 @@ namespace Domain.factory
                 IdUnidadeDeMedida = pesagem.IdUnidadeDeMedida,
                 IdUnidadeDeMedidaParaArmazenagem = itemDeEstoque.IdUnidade,
                 NomeDoItemDeEstoque = pesagem.NomeDoItemDeEstoque,
-                Quantidade = (decimal)pesagem.PesoLiquido.Value,
+                Quantidade = pesagem.PesoLiquido.Value,
             };
             // Calcula runs before the item is added, once quantity and units are set.
             itemParaGravar.Calcula();
@@ -623,8 +623,8 @@ namespace Domain.factory
             NotaFiscalDeSaidaDTO.Volume volumeParaGravar = new NotaFiscalDeSaidaDTO.Volume
             {
                 Especie = pesagem.AbreviaturaDaUnidadeDeMedida,
-                PesoBruto = pesagem.PesoNaSaida == null ? null : (decimal?)pesagem.PesoNaSaida,
-                PesoLiquido = pesagem.PesoLiquido == null ? null : (decimal?)pesagem.PesoLiquido,
+                PesoBruto = pesagem.PesoNaSaida,
+                PesoLiquido = pesagem.PesoLiquido,
                 Quantidade = pesagem.PesoLiquido
             };
             notaFiscalDeSaida.Volumes.Add(volumeParaGravar);
